@@ -15,7 +15,7 @@ namespace UnityEngine
 	public static class Engine
 	{
 		public const float FrameTime = 0.02f;
-		public static int frame;
+		internal static int frame;
 		public static string scene;
 		internal static string next;
 		public static Dictionary<string, Action> scenes = new Dictionary<string, Action>();
@@ -25,9 +25,11 @@ namespace UnityEngine
 
 		public static void Log(string s) => Console.WriteLine((frame * FrameTime).ToString("F2") + " " + s);
 
+		static int Frames(float seconds) => (int)Math.Ceiling(seconds / FrameTime - 0.001);
+
 		public static void Wait(float seconds)
 		{
-			for (int n = (int)Math.Ceiling(seconds / FrameTime - 0.001); n > 0; n--) Frame();
+			for (int n = Frames(seconds); n > 0; n--) Frame();
 		}
 
 		// One frame: due coroutines, a pending scene load, then Start for new components.
@@ -54,7 +56,7 @@ namespace UnityEngine
 		// Runs a routine up to its next yield; WaitForSeconds resumes on the first frame at or past its time, any other yield on the next frame.
 		internal static void Step(MonoBehaviour owner, IEnumerator it)
 		{
-			if (it.MoveNext()) routines.Add((frame + (it.Current is WaitForSeconds w ? Math.Max(1, (int)Math.Ceiling(w.seconds / FrameTime - 0.001)) : 1), it, owner));
+			if (it.MoveNext()) routines.Add((frame + (it.Current is WaitForSeconds w ? Math.Max(1, Frames(w.seconds)) : 1), it, owner));
 		}
 	}
 
