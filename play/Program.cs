@@ -55,8 +55,8 @@ for (string line; (line = Console.ReadLine()) != null; Engine.Frame())
 	}
 	else if (words[0] == "finish" && Engine.scene == "Main")
 	{
-		Engine.Wait(float.Parse(words[1]));
 		GameDirector.score = float.Parse(words[1]);
+		Engine.Wait(GameDirector.score);
 		SceneManager.LoadScene("Result");
 	}
 }

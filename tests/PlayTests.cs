@@ -21,7 +21,7 @@ public class PlayTests
 			Lines = text.Split('\n', StringSplitOptions.RemoveEmptyEntries);
 			Texts = Lines.Select(l => l[(l.IndexOf(' ') + 1)..]).ToArray();
 		}
-		public float At(string text, int nth = 0) => float.Parse(Lines.Where(l => l.EndsWith(" " + text)).ElementAt(nth).Split(' ')[0]);
+		public float At(string text, int nth = 0) => float.Parse(Lines.Where((l, i) => Texts[i] == text).ElementAt(nth).Split(' ')[0]);
 		public int Count(string text) => Texts.Count(t => t == text);
 	}
 
