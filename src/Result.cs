@@ -118,9 +118,6 @@ public class Result : MonoBehaviour
             if (BestScore >= 1.0f && BestScore <= PostMaxNum)
             {
                 StartCoroutine(CPHP());
-
-                //投稿済みにする
-                PlayerPrefs.SetFloat("PostDoneScore", BestScore);
             }
             else   //投稿対象外なら他のランキングも同時に受信しない
             {
