@@ -238,9 +238,7 @@ public class Result : MonoBehaviour
         {
             var o = MiniJSON.Json.Deserialize(www.text) as Dictionary<string, object>;
 
-            var ra = Convert.ToSingle(o["rank"]);
-
-            RankNum = ra;
+            RankNum = Convert.ToSingle(o["rank"]);
 
             PlayerPrefs.SetFloat("RankNum", RankNum);
 
