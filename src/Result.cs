@@ -117,7 +117,7 @@ public class Result : MonoBehaviour
         {
             if (BestScore >= 1.0f && BestScore <= PostMaxNum)
             {
-                StartCoroutine(CPHP());
+                StartCoroutine(PostRankData());
             }
             else   //投稿対象外なら他のランキングも同時に受信しない
             {
@@ -182,7 +182,7 @@ public class Result : MonoBehaviour
     }
 
     // 投稿する・HTTP POST する
-    IEnumerator CPHP()
+    IEnumerator PostRankData()
     {
         float PostBestScore = PlayerPrefs.GetFloat("BestScore", 61.0f) * 100;
         string bestStr = PostBestScore.ToString("F0");
